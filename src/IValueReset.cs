@@ -1,0 +1,7 @@
+namespace CybeVan.Core.Tool
+{
+    internal interface IValueReset
+    {
+        void Reset();
+    }
+}

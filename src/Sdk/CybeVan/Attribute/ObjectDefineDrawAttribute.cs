@@ -1,0 +1,9 @@
+namespace CybeVan.Attribute
+{
+    public class ObjectDefineDrawAttribute : BaseAttribute
+    {
+        public ObjectDefineDrawAttribute(string label) : base(label)
+        {
+        }
+    }
+}
