@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using CybeVan.Core;
-using CybeVan.Reader;
 using CybeVan.Core.Tool;
 using System.Collections.Generic;
 using CybeVan.GeneralControl;
@@ -309,7 +308,7 @@ namespace CybeVan.Model
 			yield return 1;
 
 			//播放出场动画
-			if (showModelControl != null && showModelControl.Mode!=ShowModelControl.ShowModeEnum.none)
+			if (showModelControl != null && showModelControl.Mode!=ShowMode.ShowFactory.ShowMode.Node)
 				yield return StartCoroutine (showModelControl.Show ());
 
 			if (JoyMoveControl != null && JoyMoveControl.IsEnable)

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using CybeVan.Core;
-using CybeVan.Reader;
 using CybeVan.Core.Tool;
 using System.Collections.Generic;
 using CybeVan.GeneralControl;

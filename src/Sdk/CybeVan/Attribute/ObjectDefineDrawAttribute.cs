@@ -2,7 +2,7 @@ namespace CybeVan.Attribute
 {
     public class ObjectDefineDrawAttribute : BaseAttribute
     {
-        public ObjectDefineDrawAttribute(string label) : base(label)
+        public ObjectDefineDrawAttribute(string label = null) : base(label)
         {
         }
     }

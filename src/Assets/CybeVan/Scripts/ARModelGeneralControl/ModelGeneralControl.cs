@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using CybeVan.Core.Data.Static;
 using CybeVan.Core.Tool;
 using CybeVan.Attribute;
 using CybeVan.Model;

@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using CybeVan.Core.Input;
 using CybeVan.Track;
 using CybeVan.Model;
-using CybeVan.Core.Tool.Edtior;
 using CybeVan.Core.Tool;
 using System.Collections.Generic;
 using CybeVan.Core;
