@@ -59,7 +59,7 @@ namespace CybeVan.Core
         protected virtual void Awake()
         {
             GlobalSubject.AddRev<ARMonoBehaviour>(null, onGetARMonoBehaviorMessage);
-            GlobalSubject.AddRev(GetType(), null, onGetStateMachineChange);
+            GlobalSubject.AddRev(GetType(), this, onGetStateMachineChange);
         }
 
         /// <summary>
@@ -115,7 +115,6 @@ namespace CybeVan.Core
         /// <param name="state"></param>
         public void SetState(int state)
         {
-            this.state = state;
             intValueChange(state);
         }
 
@@ -125,7 +124,6 @@ namespace CybeVan.Core
         /// <param name="state"></param>
         public void SetState(string state)
         {
-            stateString = state;
             strValueChange(state);
         }
 
@@ -243,7 +241,7 @@ namespace CybeVan.Core
 
             state = value;
 
-            GlobalSubject.Notify(GetType(),this, NotifyFlagGlobalIntStateChange, null);
+            GlobalSubject.Notify(GetType(),this, NotifyFlagIntStateChange, null);
         }
 
         private void strValueChange(string value)
@@ -252,7 +250,7 @@ namespace CybeVan.Core
             if (stateString == value) return;
 
             stateString = value;
-            GlobalSubject.Notify(GetType(), this, NotifyFlagGlobalStringStateChange, null);
+            GlobalSubject.Notify(GetType(), this, NotifyFlagStringStateChange, null);
         }
 
         private void onGetARMonoBehaviorMessage(object o, int i, object[] arg3)
@@ -293,7 +291,7 @@ namespace CybeVan.Core
                 {
                     foreach (StateEventIntNode node in objectEventIntNodes)
                     {
-                        if (node.NeedState == globalState && node.TriggerEvent != null)
+                        if (node.NeedState == state && node.TriggerEvent != null)
                         {
                             node.TriggerEvent.Invoke();
                         }
@@ -306,7 +304,7 @@ namespace CybeVan.Core
                 {
                     foreach (StateEventStringNode node in objectEventStringNodes)
                     {
-                        if (node.NeedState == globalStrState && node.TriggerEvent != null)
+                        if (node.NeedState == stateString && node.TriggerEvent != null)
                         {
                             node.TriggerEvent.Invoke();
                         }

@@ -235,7 +235,11 @@ namespace CybeVan.Model
 		/// 循环数组的移动
 		/// </summary>
 		public void MoveToLoop() {
-				
+			MovePaths path = GetComponent<MovePaths> ();
+			if (path == null)
+				return;
+			path.onMoveOverAction = o => moveCoroutine = path.Move (this, this);
+			moveCoroutine = path.Move (this, this);
 		}
 
 		protected override void Awake ()
