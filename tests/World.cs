@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Assets.Script.CybeVan.Adapter;
 using CybeVan.Core;
@@ -91,7 +93,12 @@ namespace CybeVan.Tests
             File.WriteAllText(Path.Combine(package, dependency), "Shared\n" + new string(' ', dependencySize));
             SystemMessageHandle.ResetAssetBundler();
             Step(0.1f);
-            Thread.Sleep(500);
+            // configs.xml is read on a worker thread: wait for its two bundles.
+            IDictionary caches = (IDictionary)typeof(AssetBundleDownNew).GetField("caches", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(AssetBundleDownNew.Instance);
+            for (int i = 0; i < 200 && caches.Count < 2; i++)
+                Thread.Sleep(50);
+            Thread.Sleep(100);
         }
 
         public static ARScene Scene(Component card, string name)

@@ -23,14 +23,8 @@ namespace UnityEngine
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-
-        public override string ToString()
-        {
-            return string.Format("({0:F2}, {1:F2})", x, y);
-        }
     }
 
     public struct Vector3
@@ -44,10 +38,6 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
-        }
-
-        public Vector3(float x, float y) : this(x, y, 0)
-        {
         }
 
         internal Vector3(SN.Vector3 v) : this(v.X, v.Y, v.Z)
@@ -195,11 +185,6 @@ namespace UnityEngine
                 return to;
             return new Quaternion(SN.Quaternion.Slerp(from.Num, to.Num, Math.Min(1f, maxDegreesDelta / angle)));
         }
-
-        public override string ToString()
-        {
-            return string.Format("({0:F3}, {1:F3}, {2:F3}, {3:F3})", x, y, z, w);
-        }
     }
 
     /// <summary>
@@ -212,11 +197,6 @@ namespace UnityEngine
         internal Matrix4x4(SN.Matrix4x4 n)
         {
             this.n = n;
-        }
-
-        public static Matrix4x4 identity
-        {
-            get { return new Matrix4x4(SN.Matrix4x4.Identity); }
         }
 
         public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
@@ -318,12 +298,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random random = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            random = new System.Random(seed);
-        }
+        private static readonly System.Random random = new System.Random();
 
         public static int Range(int min, int max)
         {

@@ -67,8 +67,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        private Matrix4x4? projection;
-
         public static Camera main
         {
             get { return (Camera)FindObjectOfType(typeof(Camera)); }
@@ -76,8 +74,7 @@ namespace UnityEngine
 
         public Matrix4x4 projectionMatrix
         {
-            get { return projection ?? Matrix4x4.Perspective(60, (float)Screen.width / Screen.height, 0.3f, 1000f); }
-            set { projection = value; }
+            get { return Matrix4x4.Perspective(60, (float)Screen.width / Screen.height, 0.3f, 1000f); }
         }
 
         /// <summary>
@@ -120,16 +117,11 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            Load(width, height, new byte[width * height * 3]);
+            Load(new byte[width * height * 3]);
         }
 
-        public int width { get; private set; }
-        public int height { get; private set; }
-
-        internal void Load(int width, int height, byte[] pixels)
+        internal void Load(byte[] pixels)
         {
-            this.width = width;
-            this.height = height;
             data = (byte[])pixels.Clone();
         }
 
@@ -175,7 +167,6 @@ namespace UnityEngine
         public Material material
         {
             get { return renderMaterial ?? (renderMaterial = new Material()); }
-            set { renderMaterial = value; }
         }
 
         public Matrix4x4 localToWorldMatrix

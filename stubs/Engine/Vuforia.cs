@@ -143,7 +143,6 @@ namespace Vuforia
     {
         public enum PIXEL_FORMAT
         {
-            UNKNOWN_FORMAT,
             RGB888,
         }
 
@@ -163,7 +162,7 @@ namespace Vuforia
 
         public void CopyToTexture(Texture2D texture)
         {
-            texture.Load(Width, Height, pixels);
+            texture.Load(pixels);
         }
     }
 }
