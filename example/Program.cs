@@ -54,8 +54,7 @@ static class Program
 
         target.OnTrackerUpdate(TrackableBehaviour.Status.TRACKED);
         step(3);
-        Console.WriteLine("card found: scene '" + scene.name + "' open: " + scene.IsActive
-            + ", playing '" + model.AnimCollection.upPlayControl.AnimName + "'");
+        Console.WriteLine("card found: open scene '" + openScene(card) + "', playing '" + model.AnimCollection.upPlayControl.AnimName + "'");
 
         stand.ClickObject(modelObject, new Vector2(640, 360));
         step(3);
@@ -63,7 +62,13 @@ static class Program
 
         target.OnTrackerUpdate(TrackableBehaviour.Status.NOT_FOUND);
         step(3);
-        Console.WriteLine("card lost: scene '" + scene.name + "' open: " + scene.IsActive);
+        Console.WriteLine("card lost: open scene '" + openScene(card) + "', scene '" + scene.name + "' active: " + scene.IsActive);
+    }
+
+    static string openScene(GameObject card)
+    {
+        ARScene open = card.GetComponentInChildren<ARScene>();
+        return open == null ? "none" : open.name;
     }
 
     static void step(int frames)
