@@ -173,8 +173,7 @@ namespace CybeVan.Tests
             World.Set(scene, "isHaveClickEvent", true);
             World.Set(scene, "onClickEvent", World.Event(() => clicks++));
             World.Set(scene, "clickSpaceSwapScene", other);
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             world.Stand.Swipe(Vector3.zero, new Vector3(128, 0, 0));
             float turned = Quaternion.Angle(Quaternion.identity, scene.transform.rotation);
@@ -212,8 +211,7 @@ namespace CybeVan.Tests
             ARModel other = World.Model(scene, "other", "idle", "hop");
             GameObject hand = World.Child(other.gameObject, "hand");
             World.Set(hand.AddComponent<ClickModelAnim>(), "playClip", World.Clip("hop"));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             List<string> played = new List<string>();
             for (int i = 0; i < 3; i++)
@@ -256,8 +254,7 @@ namespace CybeVan.Tests
             World.Set(act, "clickControlModel", World.Controls(World.Make<ModelGeneralControl>("modelObject", pal, "closeModel", true, "enable", true)));
             World.Set(act, "deplayJumAnimation", World.Clip("rest"));
             World.Set(act, "deplayJumpTime", 1f);
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             hero.PlayAnim("act");
             World.Step(0.1f);
@@ -296,8 +293,7 @@ namespace CybeVan.Tests
                 World.Make<ModelGeneralControl>("modelObject", gone, "closeModel", true, "enable", true)));
             World.Set(leader["call"], "clickSelfModel", World.Make<SelfModelControl>("playClip", World.Clip("jump"), "enable", true,
                 "colliderTriggerEffect", World.Effects(World.Make<EffectGeneralControl>("effect", World.Prefab("bang"), "enable", true))));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             leader.PlayAnim("call");
             World.Step(0.1f);
@@ -404,8 +400,7 @@ namespace CybeVan.Tests
             World.Set(model["ask"], "playEnableVoice", World.Make<VoiceGeneralControl>("enable", true, "keyword", "apple|pear",
                 "deplayPlayTime", 0f, "waitTimeFail", 5f, "successPlayClip", World.Clip("yes"), "successPlayOverJumpClip", World.Clip("idle"),
                 "failPlayClip", World.Clip("no")));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             model.PlayAnim("ask");
             World.Step(0.1f);
@@ -432,8 +427,7 @@ namespace CybeVan.Tests
                 World.List<JoyMoveControl.BtnClickTriggerCollection, JoyMoveControl.BtnClickTrigger>(
                     World.Make<JoyMoveControl.BtnClickTrigger>("btnName", "big", "isScaleMaxTarget", true, "scaleNumber", 10f),
                     World.Make<JoyMoveControl.BtnClickTrigger>("btnName", "free", "isUnLock", true))));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             Assert.True(TrackResultCache.ImageLock);
             Assert.False(world.Stand.TouchState);
@@ -470,8 +464,7 @@ namespace CybeVan.Tests
                 World.Make<UiSetData>("name", "help", "prefab", World.Prefab("help")));
             World.Set(model, "uiDatas", uis);
             World.Set(model["tip"], "playEnableUi", World.Make<UiTriggerControl>("enable", true, "uiName", "help", "triggerDeplay", 0.5f, "uiDatas", uis));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             model.OpenUi("menu");
             model.OpenUi("menu");
@@ -515,8 +508,7 @@ namespace CybeVan.Tests
                 World.Make<ARMonoBehaviour.StateEventStringNode>("needState", "go", "triggerEvent", World.Event(() => aWord++))));
             World.Set(b, "globalEventIntNodes", World.List<ARMonoBehaviour.StateEventIntCollection, ARMonoBehaviour.StateEventIntNode>(
                 World.Make<ARMonoBehaviour.StateEventIntNode>("needState", 7, "triggerEvent", World.Event(() => bGlobal++))));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             b.SetState(2);
             a.SetState(2);
@@ -625,8 +617,7 @@ namespace CybeVan.Tests
             World.Set(xr, "maxAngle", 30f);
             World.Set(xr, "xrqs", new[] { flower.transform });
             World.Set(xr, "sibleBar", "sunBar");
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             slider.value = 20;
             Assert.True(Vector3.Distance(Quaternion.AngleAxis(20, Vector3.up) * Vector3.right, sun.transform.position) < 0.001f);

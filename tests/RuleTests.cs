@@ -31,8 +31,7 @@ namespace CybeVan.Tests
             ARModel leader = World.Model(scene, "leader", "idle");
             World.Set(leader["idle"], "clickSelfModel", World.Make<SelfModelControl>("enable", true,
                 "colliderTriggerEffect", World.Effects(World.Make<EffectGeneralControl>("isZd", true, "enable", true))));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             left.MoveToPosition(new Vector3(-2, 0, 3), true);
             right.MoveToPosition(new Vector3(2, 0, 3), true);
@@ -60,8 +59,7 @@ namespace CybeVan.Tests
             ModelGeneralControl cheer = World.Make<ModelGeneralControl>("modelObject", pal, "changeAnimationClip", World.Clip("cheer"));
             World.Set(hero["act"], "isPlayRandomTirrgerOneModel", true);
             World.Set(hero["act"], "enableControlModel", World.Controls(cheer));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             hero.PlayAnim("act");
             World.Step(0.1f);
@@ -164,8 +162,7 @@ namespace CybeVan.Tests
             ARModel model = World.Model(scene, "model", "idle", "ask", "no");
             World.Set(model["ask"], "playEnableVoice", World.Make<VoiceGeneralControl>("enable", true, "keyword", "yes",
                 "deplayPlayTime", 0.5f, "waitTimeFail", 2f, "failPlayClip", World.Clip("no")));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             model.PlayAnim("ask");
             World.Step(0.3f);
@@ -198,8 +195,7 @@ namespace CybeVan.Tests
             ARModel model = World.Model(scene, "model", "idle", "sing");
             World.Set(model["sing"], "animMusic", World.Make<ModelMusicGroundControl>("zhClips", World.Clips(World.Audio("one"), World.Audio("two")),
                 "mode", MusicGeneralControl.ClipSelectMode.Sequence, "isCloseOtherMusic", true, "isAllowCloseMusic", true, "playTime", 0.5f, "enable", true));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
             AudioSource back = scene.GetComponent<AudioSource>();
             Assert.True(back.isPlaying);
 
@@ -223,8 +219,7 @@ namespace CybeVan.Tests
             ImageTargetAbstractBehaviour card = world.Card("card");
             ARScene scene = World.Scene(card, "scene");
             World.Set(scene, "isNeedUpDownRotation", true);
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             world.Stand.Swipe(Vector3.zero, new Vector3(0, 720, 0));
             Assert.Equal(45f, Quaternion.Angle(Quaternion.identity, scene.transform.rotation), 1);
@@ -272,8 +267,7 @@ namespace CybeVan.Tests
                 World.Make<MovePaths.MovePath>("position", new Vector3(1, 0, 1)),
             });
             World.Set(leader["patrol"], "enableControlModel", World.Controls(World.Make<ModelGeneralControl>("modelObject", walker, "moveLoop", true, "enable", true)));
-            card.gameObject.SetActive(true);
-            world.Found(card);
+            world.Show(card);
 
             leader.PlayAnim("patrol");
             World.Step(3.2f);

@@ -67,6 +67,15 @@ namespace CybeVan.Tests
             return target;
         }
 
+        /// <summary>
+        /// The card's fields are set: it wakes, then the tracker finds it.
+        /// </summary>
+        public void Show(ImageTargetAbstractBehaviour card)
+        {
+            card.gameObject.SetActive(true);
+            Found(card);
+        }
+
         public void Found(ImageTargetAbstractBehaviour card)
         {
             card.OnTrackerUpdate(TrackableBehaviour.Status.TRACKED);
