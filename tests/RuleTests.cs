@@ -261,6 +261,7 @@ namespace CybeVan.Tests
             ARScene scene = World.Scene(card, "scene");
             ARModel leader = World.Model(scene, "leader", "idle", "patrol");
             ARModel walker = World.Model(scene, "walker", "idle");
+            ARModel runner = World.Model(scene, "runner", "idle");
             World.Set(walker.gameObject.AddComponent<MovePaths>(), "path", new List<MovePaths.MovePath>
             {
                 World.Make<MovePaths.MovePath>("position", new Vector3(1, 0, 0), "moveUseTime", 1f),
@@ -272,9 +273,26 @@ namespace CybeVan.Tests
             leader.PlayAnim("patrol");
             World.Step(3.2f);
             Assert.True(walker.transform.position.z > 0.8f);
-            World.Step(2.2f);
+            World.Step(1.8f);
             Assert.True(walker.transform.position.z < 0.15f);
             Assert.True(walker.transform.position.x > 0.9f);
+
+            // Started again, and another model's walk along the same path ends: one loop still walks the points in turn.
+            leader.PlayAnim("patrol");
+            runner.MoveToTarget(walker, true);
+            string reached = "";
+            Vector3 last = walker.transform.position;
+            for (int i = 0; i < 120; i++)
+            {
+                World.Step(0.1f);
+                Vector3 now = walker.transform.position;
+                Assert.True(Vector3.Distance(now, last) < 0.11f);
+                last = now;
+                string point = now.z > 0.8f ? "1" : now.z < 0.2f && now.x > 0.8f ? "0" : "";
+                if (!reached.EndsWith(point))
+                    reached += point;
+            }
+            Assert.Equal("010101010", reached);
         }
     }
 }

@@ -83,7 +83,10 @@ namespace CybeVan.Extension
 		private IEnumerator move(ARModel target) {
 
 			//移动到起始点				
-			yield return StartCoroutine (MoveToPosition(target,path[0].Position,path[0].IsIngoreYPosition,-1,2f));
+			//每一段都在本协程里走，停止本协程即停止移动
+			IEnumerator leg = MoveToPosition(target,path[0].Position,path[0].IsIngoreYPosition,-1,2f);
+			while (leg.MoveNext ())
+				yield return leg.Current;
 			//等待一段时间
 			if (path [0].WaitTime > 0) {
 
@@ -95,8 +98,10 @@ namespace CybeVan.Extension
 			for (int i = 1; i < path.Count; i++) {
 					
 				//开始移动
-				yield return StartCoroutine (MoveToPosition(target,path[i].Position,path[i-1].IsIngoreYPosition,-1,
-					path [i-1].MoveUseTime));
+				leg = MoveToPosition(target,path[i].Position,path[i-1].IsIngoreYPosition,-1,
+					path [i-1].MoveUseTime);
+				while (leg.MoveNext ())
+					yield return leg.Current;
 
 				//等待一段时间
 				if (path [i].WaitTime > 0) {

@@ -238,7 +238,13 @@ namespace CybeVan.Model
 			MovePaths path = GetComponent<MovePaths> ();
 			if (path == null)
 				return;
-			path.onMoveOverAction = o => moveCoroutine = path.Move (this, this);
+			if(moveCoroutine!=null) {
+				StopCoroutine(moveCoroutine);
+			}
+			path.onMoveOverAction = o => {
+				if (o == this)
+					moveCoroutine = path.Move (this, this);
+			};
 			moveCoroutine = path.Move (this, this);
 		}
 
