@@ -476,6 +476,9 @@ namespace CybeVan.Tests
             model.OpenUiInStack("help");
             Assert.False(GameObject.Find("menu(Clone)"));
             Assert.True(GameObject.Find("help(Clone)"));
+            model.OpenUiInStack("atlas");
+            model.OpenUiInStack("help");
+            Assert.True(GameObject.Find("help(Clone)"));
             model.CloseInStack();
             Assert.True(GameObject.Find("menu(Clone)"));
             Assert.Equal(1, root.childCount);

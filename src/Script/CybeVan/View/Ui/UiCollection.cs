@@ -51,18 +51,18 @@ namespace CybeVan.Ui
         }
 
         /// <summary>
-        /// 隐藏栈顶的Ui，打开新的Ui放入栈顶
+        /// 打开新的Ui放入栈顶，打开后隐藏原来栈顶的Ui；没有配置或已打开时不变
         /// </summary>
         public void OpenUiInStack(UiSetData.UiSetDataCollection datas, string name)
         {
+            if (openUis.ContainsKey(name))
+                return;
+            OpenUi(datas, name);
+            if (!openUis.ContainsKey(name))
+                return;
             if (stack.Count > 0 && openUis.ContainsKey(stack.Peek()))
                 openUis[stack.Peek()].SetActive(false);
-            OpenUi(datas, name);
-            if (openUis.ContainsKey(name))
-            {
-                openUis[name].SetActive(true);
-                stack.Push(name);
-            }
+            stack.Push(name);
         }
 
         /// <summary>
