@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.CybeVan.GeneralControl;
 using Assets.Script.CybeVan.GeneralControl;
 using CybeVan.Control;
@@ -291,7 +293,11 @@ namespace CybeVan.Tests
             World.Set(leader["call"], "enableControlModel", World.Controls(
                 World.Make<ModelGeneralControl>("modelObject", walker, "changeAnimationClip", World.Clip("walk"), "moveToSelf", true, "enable", true),
                 World.Make<ModelGeneralControl>("modelObject", gone, "closeModel", true, "enable", true)));
-            World.Set(leader["call"], "clickSelfModel", World.Make<SelfModelControl>("playClip", World.Clip("jump"), "enable", true,
+            // The scene file stores the self control's music as the field's declared type.
+            object hop = Activator.CreateInstance(typeof(SelfModelControl).GetField("playAudioClip", BindingFlags.Instance | BindingFlags.NonPublic).FieldType);
+            World.Set(hop, "zhClips", World.Clips(World.Audio("hop")));
+            World.Set(hop, "enable", true);
+            World.Set(leader["call"], "clickSelfModel", World.Make<SelfModelControl>("playClip", World.Clip("jump"), "enable", true, "playAudioClip", hop,
                 "colliderTriggerEffect", World.Effects(World.Make<EffectGeneralControl>("effect", World.Prefab("bang"), "enable", true))));
             world.Show(card);
 
@@ -305,6 +311,7 @@ namespace CybeVan.Tests
             world.Stand.ClickObject(leader.gameObject, Vector2.zero);
             World.Step(0.1f);
             Assert.True(World.Playing(leader, "jump"));
+            Assert.Equal("hop", World.Sounding(leader).name);
             Assert.Null(GameObject.Find("bang(Clone)"));
             leader.gameObject.SendMessage("OnTriggerEnter", null);
             Assert.NotNull(GameObject.Find("bang(Clone)"));

@@ -28,7 +28,7 @@ namespace Assets.Script.CybeVan.GeneralControl
         /// </summary>
         [SerializeField]
         [ObjectDefineDraw("播放音频")]
-        private MusicGeneralControl playAudioClip = null;
+        private ModelMusicGroundControl playAudioClip = null;
         /// <summary>
         /// 播放特效
         /// </summary>
