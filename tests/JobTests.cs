@@ -299,6 +299,9 @@ namespace CybeVan.Tests
             World.Set(hop, "enable", true);
             World.Set(leader["call"], "clickSelfModel", World.Make<SelfModelControl>("playClip", World.Clip("jump"), "enable", true, "playAudioClip", hop,
                 "colliderTriggerEffect", World.Effects(World.Make<EffectGeneralControl>("effect", World.Prefab("bang"), "enable", true))));
+            World.Set(leader["jump"], "enableControlModel", World.Controls(
+                World.Make<ModelGeneralControl>("modelObject", gone, "enableModel", true, "enable", true),
+                World.Make<ModelGeneralControl>("modelObject", walker, "toggleModel", true, "enable", true)));
             world.Show(card);
 
             leader.PlayAnim("call");
@@ -311,6 +314,8 @@ namespace CybeVan.Tests
             world.Stand.ClickObject(leader.gameObject, Vector2.zero);
             World.Step(0.1f);
             Assert.True(World.Playing(leader, "jump"));
+            Assert.True(gone.gameObject.activeSelf);
+            Assert.False(walker.gameObject.activeSelf);
             Assert.Equal("hop", World.Sounding(leader).name);
             Assert.Null(GameObject.Find("bang(Clone)"));
             leader.gameObject.SendMessage("OnTriggerEnter", null);
@@ -326,9 +331,11 @@ namespace CybeVan.Tests
             BackMusicGroundControl back = World.Make<BackMusicGroundControl>("zhClips", World.Clips(World.Audio("bgm")),
                 "playDeplay", 0.5f, "volume", 0.4f, "isLoop", true, "isAllowCloseMusic", true);
             World.Set(scene, "globalMusicControl", back);
-            ARModel model = World.Model(scene, "model", "idle", "solo");
+            ARModel model = World.Model(scene, "model", "idle", "solo", "duet");
             World.Set(model["solo"], "animMusic", World.Make<ModelMusicGroundControl>("zhClips", World.Clips(World.Audio("solo")),
                 "isCloseOtherMusic", true, "playTime", 1f, "enable", true));
+            World.Set(model["duet"], "animMusic", World.Make<ModelMusicGroundControl>("zhClips", World.Clips(World.Audio("duet")),
+                "playDeplay", 0.5f, "enable", true));
             card.gameObject.SetActive(true);
 
             world.Found(card);
@@ -345,6 +352,10 @@ namespace CybeVan.Tests
             Assert.False(backSource.isPlaying);
             Assert.Equal("solo", World.Sounding(model).name);
             World.Step(1f);
+            Assert.Null(World.Sounding(model));
+            model.PlayAnim("duet");
+            model.PlayAnim("idle");
+            World.Step(0.6f);
             Assert.Null(World.Sounding(model));
 
             back.SetMusicClip(World.Audio("bgm2"));
@@ -370,6 +381,7 @@ namespace CybeVan.Tests
                 "effectMusic", World.Make<EffectMusicGroundControl>("zhClips", World.Clips(World.Audio("ding")), "enable", true))));
             World.Set(model["idle"], "animEffect", World.Effects(World.Make<EffectGeneralControl>("effect", World.Prefab("pulse"),
                 "playTime", 0.2f, "isFollowAnimPlayTime", true, "enable", true)));
+            World.Set(model["idle"], "loopMode", WrapMode.Loop);
             card.gameObject.SetActive(true);
             int vibrations = Handheld.VibrateCount;
 
@@ -388,6 +400,12 @@ namespace CybeVan.Tests
             Assert.NotNull(GameObject.Find("pulse(Clone)"));
             World.Step(0.5f);
             Assert.Null(GameObject.Find("flash(Clone)"));
+            model.StopAnim("idle");
+            for (int i = 0; i < 15; i++)
+            {
+                World.Step(0.1f);
+                Assert.Null(GameObject.Find("pulse(Clone)"));
+            }
 
             AnimationClip keyed = World.Clip("keyed");
             keyed.events = new[] { new AnimationEvent { time = 0.3f }, new AnimationEvent { time = 0.6f } };
@@ -403,13 +421,13 @@ namespace CybeVan.Tests
             int clicks = 0;
             World.Set(scene, "isHaveClickEvent", true);
             World.Set(scene, "onClickEvent", World.Event(() => clicks++));
-            ARModel model = World.Model(scene, "model", "idle", "ask", "yes", "no");
+            ARModel model = World.Model(scene, "model", "ask", "idle", "yes", "no");
             World.Set(model["ask"], "playEnableVoice", World.Make<VoiceGeneralControl>("enable", true, "keyword", "apple|pear",
                 "deplayPlayTime", 0f, "waitTimeFail", 5f, "successPlayClip", World.Clip("yes"), "successPlayOverJumpClip", World.Clip("idle"),
                 "failPlayClip", World.Clip("no")));
+            // "ask" is the model's default animation: its voice starts with the scene.
             world.Show(card);
 
-            model.PlayAnim("ask");
             World.Step(0.1f);
             Assert.Equal("{'what':1033,'data':{'userwords':{'userword':[{'name':'CybeVan','words':['apple','pear']}]}}}", world.Host.Sent.Last());
             world.Stand.Click(Vector2.zero);
@@ -421,6 +439,8 @@ namespace CybeVan.Tests
             Assert.Equal("{'what':1035,'data':''}", world.Host.Sent.Last());
             World.Step(0.1f);
             Assert.True(World.Playing(model, "yes"));
+            World.Step(5f);
+            Assert.False(World.Playing(model, "no"));
         }
 
         [Fact]
@@ -465,12 +485,13 @@ namespace CybeVan.Tests
             Transform root = new GameObject("ui").AddComponent<UiCollection>().transform;
             ImageTargetAbstractBehaviour card = world.Card("card");
             ARScene scene = World.Scene(card, "scene");
-            ARModel model = World.Model(scene, "model", "idle", "tip");
+            ARModel model = World.Model(scene, "model", "idle", "tip", "note");
             UiSetData.UiSetDataCollection uis = World.List<UiSetData.UiSetDataCollection, UiSetData>(
                 World.Make<UiSetData>("name", "menu", "prefab", World.Prefab("menu")),
                 World.Make<UiSetData>("name", "help", "prefab", World.Prefab("help")));
             World.Set(model, "uiDatas", uis);
             World.Set(model["tip"], "playEnableUi", World.Make<UiTriggerControl>("enable", true, "uiName", "help", "triggerDeplay", 0.5f, "uiDatas", uis));
+            World.Set(model["note"], "playEnableUi", World.Make<UiTriggerControl>("enable", true, "uiName", "menu", "isTrigerStack", false, "uiDatas", uis));
             world.Show(card);
 
             model.OpenUi("menu");
@@ -499,6 +520,8 @@ namespace CybeVan.Tests
             Assert.True(GameObject.Find("help(Clone)"));
             model.PlayAnim("idle");
             Assert.Equal(0, root.childCount);
+            model.PlayAnim("note");
+            Assert.True(GameObject.Find("menu(Clone)"));
         }
 
         [Fact]

@@ -118,8 +118,8 @@ namespace CybeVan.GeneralControl
         private IEnumerator nextTrigger(float time)
         {
             yield return new WaitForSeconds(time);
-            bl = mono.StartCoroutine(playAnsyc(false, Vector3.zero));
             nextCoroutine = null;
+            bl = mono.StartCoroutine(playAnsyc(false, Vector3.zero));
         }
 
 
@@ -160,7 +160,7 @@ namespace CybeVan.GeneralControl
             }
 
             //绑定坐标
-            if (bindTransform != null)
+            if (bindTransform != null && tmpGameObject != null)
             {
                 tmpGameObject.transform.SetParent(bindTransform.transform);
 

@@ -94,6 +94,18 @@ namespace CybeVan.GeneralControl
                     modelObject.Close();
                 }
 
+                if (enableModel)
+                {
+                    modelObject.Open();
+                }
+
+                if (toggleModel)
+                {
+                    if (modelObject.gameObject.activeSelf)
+                        modelObject.Close();
+                    else
+                        modelObject.Open();
+                }
 
 
                 if (moveLoop)

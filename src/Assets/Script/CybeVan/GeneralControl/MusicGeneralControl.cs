@@ -219,6 +219,11 @@ namespace CybeVan.GeneralControl
 		{
 			base.Quit ();
             GlobalSubject.Remove<MusicGeneralControl>(onGetStopMusic);
+            if (playCoroutine != null)
+            {
+                mono.StopCoroutine(playCoroutine);
+                playCoroutine = null;
+            }
             AudioSource s = getDefautAudio();
             if (s != null)
             {

@@ -151,6 +151,13 @@ namespace CybeVan.GeneralControl
                 // 启动 输入
                 Singletion<ARStandInput>.Instance.Stop = false;
 
+                // 已有结果, 不再等待超时
+                if (playCoroutine != null)
+                {
+                    mono.StopCoroutine(playCoroutine);
+                    playCoroutine = null;
+                }
+
                 bool match = false;
                 IList words = args as IList;
                 if (words != null)

@@ -102,7 +102,7 @@ namespace Assets.CybeVan.GeneralControl
         {
             base.Quit();
             if (bl != null)
-                mono.StopCoroutine(playAnsyc());
+                mono.StopCoroutine(bl);
             if (isCloseOpenUi)
                 CloseAllUi();
         }
@@ -114,6 +114,10 @@ namespace Assets.CybeVan.GeneralControl
             if (isTrigerStack)
             {
                 OpenUiInStack(uiName);
+            }
+            else
+            {
+                OpenUi(uiName);
             }
         }
     }
