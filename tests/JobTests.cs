@@ -290,6 +290,13 @@ namespace CybeVan.Tests
             ARModel walker = World.Model(scene, "walker", "idle", "walk");
             walker.transform.localPosition = new Vector3(2, 0, 0);
             ARModel gone = World.Model(scene, "gone", "idle");
+            World.Set(walker["walk"], "isMoveAnimation", true);
+            World.Set(walker["walk"], "loopMode", WrapMode.Loop);
+            World.Set(gone.gameObject.AddComponent<MovePaths>(), "path", new List<MovePaths.MovePath>
+            {
+                World.Make<MovePaths.MovePath>("position", new Vector3(0, 0, -0.3f)),
+                World.Make<MovePaths.MovePath>("position", new Vector3(0, 0, -0.6f)),
+            });
             World.Set(leader["call"], "enableControlModel", World.Controls(
                 World.Make<ModelGeneralControl>("modelObject", walker, "changeAnimationClip", World.Clip("walk"), "moveToSelf", true, "enable", true),
                 World.Make<ModelGeneralControl>("modelObject", gone, "closeModel", true, "enable", true)));
@@ -303,12 +310,17 @@ namespace CybeVan.Tests
                 World.Make<ModelGeneralControl>("modelObject", gone, "enableModel", true, "enable", true),
                 World.Make<ModelGeneralControl>("modelObject", walker, "toggleModel", true, "enable", true)));
             world.Show(card);
+            walker.MoveToPosition(new Vector3(2, 0, 3), true);
+            World.Step(0.5f);
 
+            // Walking to this model ends the walk that was running.
             leader.PlayAnim("call");
             World.Step(0.1f);
             Assert.True(World.Playing(walker, "walk"));
             Assert.False(gone.gameObject.activeSelf);
-            World.Step(4f);
+            World.Step(3f);
+            Assert.True(World.Playing(walker, "walk"));
+            World.Step(1f);
             Assert.True(Vector3.Distance(walker.transform.position, leader.transform.position) < 0.2f);
 
             world.Stand.ClickObject(leader.gameObject, Vector2.zero);
@@ -320,6 +332,13 @@ namespace CybeVan.Tests
             Assert.Null(GameObject.Find("bang(Clone)"));
             leader.gameObject.SendMessage("OnTriggerEnter", null);
             Assert.NotNull(GameObject.Find("bang(Clone)"));
+
+            // A path entry with no time set walks at the walking speed.
+            leader.MoveToTarget(gone, true);
+            World.Step(1.5f);
+            Assert.InRange(leader.transform.position.z, -0.55f, -0.35f);
+            World.Step(0.7f);
+            Assert.Equal(-0.6f, leader.transform.position.z, 3);
         }
 
         [Fact]
@@ -628,6 +647,14 @@ namespace CybeVan.Tests
             CameraDevice.Instance.SetFocusMode(CameraDevice.FocusMode.FOCUS_MODE_NORMAL);
             Engine.Pause(false);
             Assert.Equal(CameraDevice.FocusMode.FOCUS_MODE_CONTINUOUSAUTO, CameraDevice.Instance.CurrentFocusMode);
+
+            // An image taller than the screen: the whole width, part of the height.
+            CameraDevice.Instance.SetFrame(new Image(10, 20, Image.PIXEL_FORMAT.RGB888, new byte[600]));
+            world.Found(card);
+            World.Step(2f);
+            Assert.True(scene.IsActive);
+            Assert.Equal(1f, material.GetFloat("_xScale"));
+            Assert.Equal(1280f / 720f / 2f, material.GetFloat("_yScale"), 4);
         }
 
         [Fact]

@@ -253,7 +253,7 @@ namespace UnityEngine
             Coroutine coroutine = new Coroutine(this, routine);
             Coroutine.running.Add(coroutine);
             coroutine.Advance();
-            return coroutine.done ? null : coroutine;
+            return coroutine;
         }
 
         public void StopCoroutine(Coroutine routine)

@@ -71,6 +71,11 @@ namespace Vuforia
             pauseCallbacks += callback;
         }
 
+        public void UnregisterOnPauseCallback(Action<bool> callback)
+        {
+            pauseCallbacks -= callback;
+        }
+
         private void OnApplicationPause(bool pause)
         {
             if (pauseCallbacks != null)

@@ -144,9 +144,9 @@ namespace CybeVan.Extension
 			if (isIngoreY)
 				end.y = start.y;
 
-			//移动的时间，取最小的时间
+			//移动的时间，取最小的时间 (未设置时间时按速度计算)
 			float time =Vector3.Distance (start, end) / 0.3f;
-			time = time > useTime ? useTime : time;
+			time = useTime > 0 && time > useTime ? useTime : time;
 
 			CybeVanLogger.Log(time);
 
@@ -175,6 +175,10 @@ namespace CybeVan.Extension
 
 				yield return 1;
 			}
+
+			//走完全程时停在终点
+			if (!isOverMove)
+				target.transform.position=tf==null?end:tf.localToWorldMatrix.MultiplyPoint(end);
 				
 			//停止移动动画
 			if(target.AnimCollection.MoveAnim!=null)

@@ -217,6 +217,10 @@ namespace CybeVan.Model
 		/// <param name="target">Target.</param>
 		public void MoveToTarget(ARModel target,bool isingoreY) {
 
+			if(moveCoroutine!=null) {
+				StopCoroutine(moveCoroutine);
+			}
+
 			MovePaths path = target.GetComponent<MovePaths> ();
 
 			if (path != null) {
@@ -341,6 +345,9 @@ namespace CybeVan.Model
 			}
 
             PlayCoroutine = null;
+			ARStandInput.Instance.OnClick -= onClickSpace;
+			ARStandInput.Instance.OnClickObject -= onClickSelf;
+			ARStandInput.Instance.OnDragObject -= onDragGameObject;
 			ARStandInput.Instance.OnClick += onClickSpace;
 			ARStandInput.Instance.OnClickObject+=onClickSelf; 
 			ARStandInput.Instance.OnDragObject +=onDragGameObject;
@@ -419,6 +426,7 @@ namespace CybeVan.Model
 			base.OnDisable ();
             clickCount=0;
 			if (PlayCoroutine != null) {
+				StopCoroutine(PlayCoroutine);
 				PlayCoroutine = null;
 			}
 

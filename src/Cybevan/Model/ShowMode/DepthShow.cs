@@ -51,6 +51,7 @@ namespace CybeVan.Model.ShowMode
 				now += Time.deltaTime;
 				yield return 1;
 			}
+			model.transform.position = tf.localToWorldMatrix.MultiplyPoint(modelPosition);
 
 			GameObject.Destroy (cube.gameObject);
 			cube = null;

@@ -26,8 +26,8 @@ namespace CybeVan.Model.ShowMode
 			float nscale = 0;
 			float now = 0;
 			while (now < time) {
-				nscale = Mathf.Lerp (0, scale.x, now / time);
-				model.transform.localScale = new Vector3 (nscale, nscale, nscale);
+				nscale = Mathf.Lerp (0, 1, now / time);
+				model.transform.localScale = new Vector3 (scale.x * nscale, scale.y * nscale, scale.z * nscale);
 				now += Time.deltaTime;
 				yield return 1;
 			}

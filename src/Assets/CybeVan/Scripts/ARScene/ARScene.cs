@@ -181,6 +181,7 @@ namespace CybeVan.Scene
             transform.localPosition = position;
             transform.localScale = scale;
             transform.localRotation = rotation;
+            updownSave = 0f;
 
 
             if (globalMusicControl != null)

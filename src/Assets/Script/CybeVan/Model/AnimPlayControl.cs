@@ -70,6 +70,9 @@ namespace CybeVan.Model
             public void CreateAnim(Animation anim)
             {
                 collection.Clear();
+                canUseControls = null;
+                waitAnim = null;
+                moveAnim = null;
                 foreach (AnimationState state in anim)
                 {
                      collection.Add(new AnimPlayControl(state));

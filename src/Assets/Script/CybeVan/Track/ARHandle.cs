@@ -40,6 +40,10 @@ namespace CybeVan.Track
         protected int showCount = 0;
 
         protected Coroutine loadCoroutine = null;
+        /// <summary>
+        /// 场景是否正在加载 (加载可能在StartCoroutine返回前就已结束)
+        /// </summary>
+        private bool isLoading = false;
 
         /// <summary>
         /// 设置仅仅锁定自己
@@ -154,7 +158,8 @@ namespace CybeVan.Track
             {
                 showCount++;
 
-                loadCoroutine = loadCoroutine ?? StartCoroutine(loadScenes());
+                if (!isLoading)
+                    loadCoroutine = StartCoroutine(loadScenes());
                 GlobalSubject.Notify(this, NotifyFlagReleaseAutoLock);
                 GlobalSubject.Notify(this, NotifyFlagFindTrackImage);
             }
@@ -233,6 +238,7 @@ namespace CybeVan.Track
         /// <returns></returns>
         protected IEnumerator loadScenes()
         {
+            isLoading = true;
             if (isAssetBundleMode)//AssetBundle模式下
             {
                 List<GameObject> _list = null;
@@ -314,6 +320,7 @@ namespace CybeVan.Track
             }
 
             loadCoroutine = null;
+            isLoading = false;
         }
 
         class ScenesSort : IComparer<ARScene>

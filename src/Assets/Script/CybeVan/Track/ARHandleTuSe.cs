@@ -12,8 +12,9 @@ namespace CybeVan.Track
     public class ARHandleTuSe : ARHandle
     {
         public GameObject mPlaneTest;
-        private static Texture2D mCameraTexture;
+        private Texture2D mCameraTexture;
         private UnityEngine.Coroutine runCoroutine;
+        private UnityEngine.Coroutine focusCoroutine;
         private Image.PIXEL_FORMAT m_PixelFormat = Image.PIXEL_FORMAT.RGB888;
         private static bool m_RegisteredFormat = false;
 
@@ -72,6 +73,8 @@ namespace CybeVan.Track
                     if (runCoroutine != null)
                     {
                         StopCoroutine(runCoroutine);
+                        if (focusCoroutine != null)
+                            StopCoroutine(focusCoroutine);
                         mPlaneTest.gameObject.SetActive(false);
                         mPlaneTest.transform.SetParent(null);
                         runCoroutine = null;
@@ -86,6 +89,8 @@ namespace CybeVan.Track
                 if (runCoroutine != null)
                 {
                     StopCoroutine(runCoroutine);
+                    if (focusCoroutine != null)
+                        StopCoroutine(focusCoroutine);
                     mPlaneTest.gameObject.SetActive(false);
                     mPlaneTest.transform.SetParent(null);
                 }
@@ -179,7 +184,7 @@ namespace CybeVan.Track
 
                         mRenders = GetComponentsInChildren<TuRender>(true).First().mRenders;
 
-                        yield return StartCoroutine(StartAutoFocus());
+                        yield return focusCoroutine = StartCoroutine(StartAutoFocus());
 
                         break;
                     }
@@ -205,6 +210,8 @@ namespace CybeVan.Track
             if (runCoroutine != null)
             {
                 StopCoroutine(runCoroutine);
+                if (focusCoroutine != null)
+                    StopCoroutine(focusCoroutine);
                 mPlaneTest.gameObject.SetActive(false);
                 mPlaneTest.transform.SetParent(null);
             }
@@ -295,7 +302,7 @@ namespace CybeVan.Track
             if (fImgHByFImgW > fScrnHByfScrnW)
             {
                 fScaleX = 1.0f;
-                fScaleY = fScrnHByfScrnW / fScrnHByfScrnW;
+                fScaleY = fScrnHByfScrnW / fImgHByFImgW;
             }
             else
             {
@@ -335,6 +342,9 @@ namespace CybeVan.Track
 
             hasRegistered = false;
 
+            VuforiaAbstractBehaviour behaviour = (VuforiaAbstractBehaviour)FindObjectOfType(typeof(VuforiaAbstractBehaviour));
+            if (behaviour)
+                behaviour.UnregisterOnPauseCallback(OnQCARPause);
         }
     }
 }
