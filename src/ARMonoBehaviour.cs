@@ -226,7 +226,8 @@ namespace CybeVan.Core
 
         private void globalStrValueChange(string value)
         {
-            if (string.IsNullOrEmpty(value)) return;
+            //null 为重置
+            if (value == string.Empty) return;
 
             if (globalStrState == value) return;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.CybeVan.GeneralControl;
@@ -138,7 +139,8 @@ namespace CybeVan.Tests
         public void AssetBundleCard_FoundLoadsItsSceneFromTheBundle_LostPoolsItForTheNextFind()
         {
             World world = new World();
-            world.Package("shared.bundle", 10);
+            // A later target that an earlier one needs as its dependency.
+            world.Package("shared.bundle", 10, "<target><targetName>shared.bundle</targetName><augmentationPath>shared.bundle</augmentationPath></target>");
             GameObject prefab = new GameObject("SceneA");
             prefab.SetActive(false);
             prefab.AddComponent<ARScene>();
@@ -147,6 +149,16 @@ namespace CybeVan.Tests
             ImageTargetAbstractBehaviour card = world.Card("card");
             World.Set(card.GetComponent<ARHandle>(), "isAssetBundleMode", true);
             card.gameObject.SetActive(true);
+            Assert.False(AssetBundleDownNew.Down("atlas", null).MoveNext());
+
+            // The card's bundle is not there yet at the first find: no scene, and the next find loads it.
+            string bundle = Path.Combine(Application.persistentDataPath, "package", "bundles", "card.bundle");
+            File.Move(bundle, bundle + ".part");
+            world.Found(card);
+            World.Step(0.5f);
+            Assert.Null(card.GetComponentInChildren<ARScene>());
+            world.Lost(card);
+            File.Move(bundle + ".part", bundle);
 
             world.Found(card);
             World.Step(0.5f);
@@ -572,6 +584,9 @@ namespace CybeVan.Tests
             Assert.Equal(1, aWord);
             a.SetGlobalState(7);
             Assert.Equal(1, bGlobal);
+            a.SetGlobalState("day");
+            a.ReSetGlobalStateString();
+            Assert.Null(ARMonoBehaviour.GlobalStrState);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Script.CybeVan.GeneralControl;
+using CybeVan.Core;
 using CybeVan.Core.Input;
 using CybeVan.Extension;
 using CybeVan.GeneralControl;
@@ -250,6 +251,15 @@ namespace CybeVan.Tests
             world.Found(card);
             World.Step(0.5f);
             Assert.True(card.GetComponentInChildren<ARScene>().IsActive);
+            Assert.DoesNotContain(AssetBundle.GetAllLoadedAssetBundles(), o => o.name == "big.bundle");
+
+            // A second load waits for the first one's bundle; the dependency is still freed after a later load.
+            AssetBundleDownNew.Instance.StartCoroutine(AssetBundleDownNew.Down("card", null));
+            World.Step(0.2f);
+            AssetBundleDownNew.Instance.StartCoroutine(AssetBundleDownNew.Down("card", null));
+            World.Step(0.5f);
+            AssetBundleDownNew.Instance.StartCoroutine(AssetBundleDownNew.Down("card", null));
+            World.Step(0.5f);
             Assert.DoesNotContain(AssetBundle.GetAllLoadedAssetBundles(), o => o.name == "big.bundle");
         }
 

@@ -89,15 +89,16 @@ namespace CybeVan.Tests
         }
 
         /// <summary>
-        /// Writes the package of card "card": its bundle with prefab SceneA, depending on another bundle of the given size.
+        /// Writes the package of card "card": its bundle with prefab SceneA, depending on another bundle of the given size;
+        /// then the other targets given.
         /// </summary>
-        public void Package(string dependency, int dependencySize)
+        public void Package(string dependency, int dependencySize, string targets = "")
         {
             string package = Path.Combine(Application.persistentDataPath, "package");
             Directory.CreateDirectory(Path.Combine(package, "bundles"));
             File.WriteAllText(Path.Combine(package, "configs.xml"), "<configs><targets><target><targetName>card</targetName>"
                 + "<augmentationPath>bundles/Card.bundle</augmentationPath><prefab>SceneA</prefab>"
-                + "<depends><depend>" + dependency + "</depend></depends></target></targets></configs>");
+                + "<depends><depend>" + dependency + "</depend></depends></target>" + targets + "</targets></configs>");
             File.WriteAllText(Path.Combine(package, "bundles", "card.bundle"), "SceneA\n");
             File.WriteAllText(Path.Combine(package, dependency), "Shared\n" + new string(' ', dependencySize));
             SystemMessageHandle.ResetAssetBundler();

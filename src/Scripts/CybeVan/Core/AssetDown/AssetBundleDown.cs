@@ -17,7 +17,7 @@ namespace CybeVan.Core
         /// 最大的缓存size MB
         /// </summary>
         [SerializeField]
-        private readonly int maxCacheSize = 20;
+        private int maxCacheSize = 20;
 
         private int cacheMemorySize; //当前缓存的大小 标准为字节
 
@@ -33,13 +33,23 @@ namespace CybeVan.Core
         public static IEnumerator Down(string name, Action<ICallBackBundleNode> overCallBackAction)
         {
 
-            BundleNode bundleNode = Instance.caches[name];
+            BundleNode bundleNode;
+            lock (Instance.caches)
+                Instance.caches.TryGetValue(name, out bundleNode);
             if (bundleNode == null)
             {
                 yield break;
             }
             var url = "file://" + Application.persistentDataPath + "/" + SystemMessageHandle.PackagePath + "/";
             bundleNode.refNumber++;
+            //每次调用都持有依赖项, 与加载完毕后的释放对应
+            if (bundleNode.dependNode != null)
+            {
+                foreach (string dependMessage in bundleNode.dependNode)
+                {
+                    Instance.caches[dependMessage].dependRefNumber++;
+                }
+            }
             if (bundleNode.loadCoroutine != null)
             {
                 yield return bundleNode.loadCoroutine;
@@ -54,8 +64,6 @@ namespace CybeVan.Core
                     foreach (string dependMessage in bundleNode.dependNode)
                     {
                         BundleNode dependBundle = Instance.caches[dependMessage];
-
-                        dependBundle.dependRefNumber++;
 
                         if (dependBundle.loadCoroutine != null)
                         {
@@ -86,7 +94,7 @@ namespace CybeVan.Core
                 yield return bundleNode.loadCoroutine;
             }
 
-            if (overCallBackAction != null)
+            if (overCallBackAction != null && bundleNode.bundle != null)
             {
                 overCallBackAction(bundleNode);
             }
@@ -101,7 +109,7 @@ namespace CybeVan.Core
             }
 
             bundleNode.refNumber--;
-            if (bundleNode != null && bundleNode.refNumber == 0 && bundleNode.dependRefNumber == 0)
+            if (bundleNode != null && bundleNode.bundle != null && bundleNode.refNumber == 0 && bundleNode.dependRefNumber == 0)
             {
                 bundleNode.bundle.Unload(false);
                 bundleNode.bundle = null;
@@ -157,7 +165,8 @@ namespace CybeVan.Core
             if (targetsNode == null)
                 return;
 
-            //预加载和加载所有的Bundle信息
+            //预加载和加载所有的Bundle信息 (主线程的Down在解析期间等待)
+            lock (Instance.caches)
             foreach (XElement target in targetsNode.Elements("target"))
             {
                 //创建一个Bundle节点
@@ -166,8 +175,10 @@ namespace CybeVan.Core
                 if (string.IsNullOrEmpty(targetName))
                 {
                     "targetName is error".Log();
+                    continue;
                 }
-                Instance.caches.Add(targetName, bundleNode);
+                //已作为依赖项加入的, 以识别卡的配置为准
+                Instance.caches[targetName] = bundleNode;
 
                 bundleNode.path = (string) target.Element("augmentationPath");
 
@@ -218,7 +229,12 @@ namespace CybeVan.Core
             {
                 yield return www;
                 if (www.error != null)
-                    throw new Exception("WWW download:" + www.error);
+                {
+                    //下载失败也要回调, 以释放加载中的协程
+                    ("WWW download:" + www.error).Log();
+                    callFunc(null, 0);
+                    yield break;
+                }
 
                 bundle = www.assetBundle;
                 size = www.bytesDownloaded;

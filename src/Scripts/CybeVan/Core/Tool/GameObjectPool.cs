@@ -30,6 +30,9 @@ namespace CybeVan.Core.Tool
         public List<GameObject> Get(string name)
         {
             CacheNode node = null;
+            //记录取用次数, 清理时先清理少用的
+            if (caches.TryGetValue(name, out node))
+                node.count++;
             return caches.TryGetValue(name, out node) ? node.prefab : null;
         }
 
