@@ -30,10 +30,11 @@ namespace CybeVan.Core.Tool
         public List<GameObject> Get(string name)
         {
             CacheNode node = null;
+            if (!caches.TryGetValue(name, out node))
+                return null;
             //记录取用次数, 清理时先清理少用的
-            if (caches.TryGetValue(name, out node))
-                node.count++;
-            return caches.TryGetValue(name, out node) ? node.prefab : null;
+            node.count++;
+            return node.prefab;
         }
 
         private void clearCaches()
