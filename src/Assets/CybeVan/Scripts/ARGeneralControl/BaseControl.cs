@@ -30,7 +30,7 @@ namespace CybeVan.GeneralControl
 
         protected AudioSource effectAudioSource;
 
-        protected Coroutine bl = null;
+        protected Coroutine runCoroutine = null;
 
         protected AnimationState state;
 
@@ -54,8 +54,8 @@ namespace CybeVan.GeneralControl
         public virtual void Quit()
         {
             if (mono != null)
-                if (bl != null)
-                    mono.StopCoroutine(bl);
+                if (runCoroutine != null)
+                    mono.StopCoroutine(runCoroutine);
         }
 
         public virtual void ReSet()

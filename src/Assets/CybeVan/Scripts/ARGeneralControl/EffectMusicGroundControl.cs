@@ -68,10 +68,10 @@ namespace CybeVan.GeneralControl
                 if (tmpGameObject != null)
                     return;
 
-            if (bl != null)
+            if (runCoroutine != null)
             {
-                mono.StopCoroutine(bl);
-                bl = null;
+                mono.StopCoroutine(runCoroutine);
+                runCoroutine = null;
             }
 
             if (nextCoroutine != null)
@@ -81,7 +81,7 @@ namespace CybeVan.GeneralControl
             }
 
 
-            bl = mono.StartCoroutine(playAnsyc(false, Vector3.zero));
+            runCoroutine = mono.StartCoroutine(playAnsyc(false, Vector3.zero));
 
             base.Play(isForce);
         }
@@ -93,10 +93,10 @@ namespace CybeVan.GeneralControl
         {
             base.Quit();
 
-            if (bl != null)
+            if (runCoroutine != null)
             {
-                mono.StopCoroutine(bl);
-                bl = null;
+                mono.StopCoroutine(runCoroutine);
+                runCoroutine = null;
             }
 
             if (nextCoroutine != null)
@@ -119,7 +119,7 @@ namespace CybeVan.GeneralControl
         {
             yield return new WaitForSeconds(time);
             nextCoroutine = null;
-            bl = mono.StartCoroutine(playAnsyc(false, Vector3.zero));
+            runCoroutine = mono.StartCoroutine(playAnsyc(false, Vector3.zero));
         }
 
 
@@ -192,7 +192,7 @@ namespace CybeVan.GeneralControl
                 GameObject.Destroy(tmpGameObject);
             }
 
-            bl = null;
+            runCoroutine = null;
         }
 
         public override string ToString()

@@ -60,12 +60,12 @@ namespace CybeVan.GeneralControl
 
         public override void Play(bool isForce)
         {
-            if (bl != null)
+            if (runCoroutine != null)
             {
-                mono.StopCoroutine(bl);
+                mono.StopCoroutine(runCoroutine);
             }
 
-            bl = mono.StartCoroutine(playAnsyc());
+            runCoroutine = mono.StartCoroutine(playAnsyc());
 
             base.Play(isForce);
         }

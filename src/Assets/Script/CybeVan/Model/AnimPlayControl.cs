@@ -370,12 +370,12 @@ namespace CybeVan.Model
             {
                 if(animation.IsPlaying(clip) && isDefaultAnimation)
                     return;
-                if (bl != null)
+                if (runCoroutine != null)
                 {
-                    mono.StopCoroutine(bl);
-                    bl = null;
+                    mono.StopCoroutine(runCoroutine);
+                    runCoroutine = null;
                 }
-                bl = mono.StartCoroutine(playAnsyc());
+                runCoroutine = mono.StartCoroutine(playAnsyc());
                 base.Play(isForce);
             }
         }
@@ -471,7 +471,7 @@ namespace CybeVan.Model
                     target.PlayAnim(deplayJumAnimation);
                 }
             }
-            bl = null;
+            runCoroutine = null;
         }
 
         private void onClickGameObject(GameObject gameObject, Vector2 position)
@@ -611,7 +611,7 @@ namespace CybeVan.Model
             }
             if (animation != null) animation.Stop(clip);
             IsDeplayJump = false;
-            bl = null;
+            runCoroutine = null;
         }
         public override string ToString()
         {

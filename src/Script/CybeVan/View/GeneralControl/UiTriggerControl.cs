@@ -96,13 +96,13 @@ namespace Assets.CybeVan.GeneralControl
         public override void Play(bool isForce)
         {
             base.Play(isForce);
-            bl = mono.StartCoroutine(playAnsyc());
+            runCoroutine = mono.StartCoroutine(playAnsyc());
         }
         public override void Quit()
         {
             base.Quit();
-            if (bl != null)
-                mono.StopCoroutine(bl);
+            if (runCoroutine != null)
+                mono.StopCoroutine(runCoroutine);
             if (isCloseOpenUi)
                 CloseAllUi();
         }
