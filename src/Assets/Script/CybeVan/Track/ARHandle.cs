@@ -34,7 +34,7 @@ namespace CybeVan.Track
         [SerializeField]
         [Label("是否是AssetBundler加载")]
         private bool isAssetBundleMode = false;
-        protected ARScene activeScenes;
+        protected ARScene activeScene;
         protected IARSceneSelect sceneSelect;
         protected TrackableBehaviour imageTarget;
         protected int showCount = 0;
@@ -85,13 +85,13 @@ namespace CybeVan.Track
             {
                 if (newScene != null)
                 {
-                    if (activeScenes != null)
+                    if (activeScene != null)
                     {
-                        activeScenes.Close();
+                        activeScene.Close();
                     }
 
                     newScene.Open();
-                    activeScenes = newScene;
+                    activeScene = newScene;
                 }
             }
         }
@@ -190,13 +190,13 @@ namespace CybeVan.Track
                 closeScene();
             else
             {
-                if (activeScenes != null && activeScenes != _scene && activeScenes.IsActive)
-                    activeScenes.Close();
-                activeScenes = _scene;
+                if (activeScene != null && activeScene != _scene && activeScene.IsActive)
+                    activeScene.Close();
+                activeScene = _scene;
             }
 
-			if (activeScenes != null && !activeScenes.IsActive)
-                activeScenes.Open();
+			if (activeScene != null && !activeScene.IsActive)
+                activeScene.Open();
         }
 
 
@@ -216,10 +216,10 @@ namespace CybeVan.Track
         {
             if (imageTarget.enabled)
             {
-                if (activeScenes != null)
+                if (activeScene != null)
                 {
-                    activeScenes.Close();
-                    activeScenes = null;
+                    activeScene.Close();
+                    activeScene = null;
                 }
 
                 //如果是AssetBundle模式下，需要销毁掉该加载的内容
@@ -278,7 +278,7 @@ namespace CybeVan.Track
                                 item.SetActive(true);
                                 item.transform.SetParent(transform);
                                 item.transform.localPosition = Vector3.zero;
-                                item.transform.localScale = new Vector3(1f, 1f, 1f);
+                                item.transform.localScale = Vector3.one;
 
                                 ARScene scene = item.GetComponent<ARScene>();
 

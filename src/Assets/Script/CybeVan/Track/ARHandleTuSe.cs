@@ -68,7 +68,7 @@ namespace CybeVan.Track
                 closeScene();
             else
             {
-                if (activeScenes != null && activeScenes != _scene && activeScenes.IsActive)
+                if (activeScene != null && activeScene != _scene && activeScene.IsActive)
                 {
                     if (runCoroutine != null)
                     {
@@ -79,12 +79,12 @@ namespace CybeVan.Track
                         mPlaneTest.transform.SetParent(null);
                         runCoroutine = null;
                     }
-                    activeScenes.Close();
+                    activeScene.Close();
                 }
-                activeScenes = _scene;
+                activeScene = _scene;
             }
 
-            if (activeScenes != null && !activeScenes.IsActive)
+            if (activeScene != null && !activeScene.IsActive)
             {
                 if (runCoroutine != null)
                 {
@@ -114,26 +114,26 @@ namespace CybeVan.Track
             }
         }
 
-		CameraDevice.CameraDirection fx = CameraDevice.Instance.GetCameraDirection();
+		CameraDevice.CameraDirection cameraDirection = CameraDevice.Instance.GetCameraDirection();
 
         private IEnumerator tuseLoad()
         {
-			if (CameraDevice.Instance.GetCameraDirection() != fx)
+			if (CameraDevice.Instance.GetCameraDirection() != cameraDirection)
 			{
 				m_RegisteredFormat = false;
-				fx = CameraDevice.Instance.GetCameraDirection();
+				cameraDirection = CameraDevice.Instance.GetCameraDirection();
 			}
 
 			if (!m_RegisteredFormat)
 			{
 				CameraDevice.Instance.SetFrameFormat(m_PixelFormat, false);
-				var bCanbeAccessImage = CameraDevice.Instance.SetFrameFormat(m_PixelFormat, true);
+				CameraDevice.Instance.SetFrameFormat(m_PixelFormat, true);
 				m_RegisteredFormat = true;
 
 				yield return new WaitForSeconds(0.5f);
 			}
 
-            if (activeScenes != null)
+            if (activeScene != null)
             {
                 mPlaneTest.gameObject.SetActive(true);
                 mPlaneTest.transform.SetParent(transform);
@@ -258,7 +258,7 @@ namespace CybeVan.Track
 					steadycount = 0;
 					mPlaneTest.GetComponent<Renderer>().enabled = false;
 
-					activeScenes.Open();
+					activeScene.Open();
 				}
 			}
 			else
@@ -295,18 +295,18 @@ namespace CybeVan.Track
             var matrixMVP = projMatrix * worldToCamera * localToWorld;
 
             float fImgHByFImgW = image.Height * 1.0f / image.Width;
-            float fScrnHByfScrnW = Screen.width * 1.0f / Screen.height;
+            float fScrnWByFScrnH = Screen.width * 1.0f / Screen.height;
             float fScaleX = 0.0f;
             float fScaleY = 0.0f;
 
-            if (fImgHByFImgW > fScrnHByfScrnW)
+            if (fImgHByFImgW > fScrnWByFScrnH)
             {
                 fScaleX = 1.0f;
-                fScaleY = fScrnHByfScrnW / fImgHByFImgW;
+                fScaleY = fScrnWByFScrnH / fImgHByFImgW;
             }
             else
             {
-                fScaleX = fImgHByFImgW / fScrnHByfScrnW;
+                fScaleX = fImgHByFImgW / fScrnWByFScrnH;
                 fScaleY = 1.0f;
             }
 
