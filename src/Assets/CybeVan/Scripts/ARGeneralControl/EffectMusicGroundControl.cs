@@ -155,7 +155,7 @@ namespace CybeVan.GeneralControl
 
             if (effect != null)
             {
-                tmpGameObject = GameObject.Instantiate(effect) as GameObject;
+                tmpGameObject = GameObject.Instantiate(effect);
                 tmpGameObject.SetActive(true);
             }
 

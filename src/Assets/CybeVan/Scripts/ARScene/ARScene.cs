@@ -324,7 +324,7 @@ namespace CybeVan.Scene
 
             if (isNeedScale)
             {
-                ARStandInput.Instance.OnPinch += onPinCh;
+                ARStandInput.Instance.OnPinch += onPinch;
             }
         }
 
@@ -350,7 +350,7 @@ namespace CybeVan.Scene
 
             if (isNeedScale)
             {
-                ARStandInput.Instance.OnPinch -= onPinCh;
+                ARStandInput.Instance.OnPinch -= onPinch;
             }
         }
 
@@ -409,7 +409,7 @@ namespace CybeVan.Scene
 
 
         //缩放
-        private void onPinCh(float distance)
+        private void onPinch(float distance)
         {
             CybeVanLogger.Log("OnPinch binding");
 

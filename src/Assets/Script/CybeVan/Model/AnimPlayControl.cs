@@ -27,17 +27,17 @@ namespace CybeVan.Model
                 var component = (MonoBehaviour)dirtyObject;
                 if (component != null)
                 {
-                    var of = (AnimPlayControlCollection) obj;
+                    var oldCollection = (AnimPlayControlCollection) obj;
                     var anim = component.GetComponent<Animation>();
 
                     if (anim != null)
                     {
-                        if (of == null || !(of.Count == anim.GetClipCount()))
+                        if (oldCollection == null || !(oldCollection.Count == anim.GetClipCount()))
                         {
-                            if (of == null)
+                            if (oldCollection == null)
                                 return new AnimPlayControlCollection(anim);
-                            of.CreateAnim(anim);
-                            return of;
+                            oldCollection.CreateAnim(anim);
+                            return oldCollection;
                         }
                     }
                 }

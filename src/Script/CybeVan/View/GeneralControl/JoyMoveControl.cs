@@ -88,12 +88,12 @@ namespace Assets.CybeVan.GeneralControl
                 {
                     if (playAnim != null && !string.IsNullOrEmpty(animName))
                     {
-                        AnimPlayControl palycontrol = target[playAnim.name];
-                        if (palycontrol != null)
+                        AnimPlayControl playControl = target[playAnim.name];
+                        if (playControl != null)
                         {
-                            palycontrol.IsDeplayJump = true;
-                            palycontrol.JumpAnimation = animName;
-                            palycontrol.Play(true);
+                            playControl.IsDeplayJump = true;
+                            playControl.JumpAnimation = animName;
+                            playControl.Play(true);
                         }
                     }
                     else if (isUnLock)
@@ -174,7 +174,7 @@ namespace Assets.CybeVan.GeneralControl
 
 
         private GameObject arcamera;
-        private void JoyMove(Vector2 delate)
+        private void JoyMove(Vector2 delta)
         {
             if (target != null)
             {
@@ -187,25 +187,24 @@ namespace Assets.CybeVan.GeneralControl
                     {
                         arcamera = UnityEngine.Object.FindObjectOfType<Vuforia.VuforiaAbstractBehaviour>().gameObject;
                     }
-                    Vector2 newcal = delate;
-                    Vector2 oldcal = delate;
+                    Vector2 newcal = delta;
                     //计算当前模型与移动的角度
                     double modelangles = getAngle(target.Scene.Handle.transform.right, arcamera.transform.right);
 
                     if (modelangles > 135 && modelangles < 225)
                     {
-                        newcal.x = -oldcal.x;
-                        newcal.y = -oldcal.y;
+                        newcal.x = -delta.x;
+                        newcal.y = -delta.y;
                     }
                     if (modelangles > 225 && modelangles < 315)
                     {
-                        newcal.x = -oldcal.y;
-                        newcal.y = oldcal.x;
+                        newcal.x = -delta.y;
+                        newcal.y = delta.x;
                     }
                     if (modelangles > 45 && modelangles < 135)
                     {
-                        newcal.x = oldcal.y;
-                        newcal.y = -oldcal.x;
+                        newcal.x = delta.y;
+                        newcal.y = -delta.x;
                     }
 
 

@@ -73,9 +73,9 @@ namespace CybeVan.Core
                         else if (dependBundle.bundle == null)
                         {
                             dependBundle.loadCoroutine = Instance.StartCoroutine(Instance.downAssetBundle(url + dependBundle.path,
-                                   (bundler, size) =>
+                                   (bundle, size) =>
                                    {
-                                       dependBundle.bundle = bundler;
+                                       dependBundle.bundle = bundle;
                                        dependBundle.size = size;
                                        dependBundle.loadCoroutine = null;
                                    }));
@@ -85,9 +85,9 @@ namespace CybeVan.Core
                 }
 
                 bundleNode.loadCoroutine = Instance.StartCoroutine(Instance.downAssetBundle(url + bundleNode.path,
-                                  (bundler, size) =>
+                                  (bundle, size) =>
                                   {
-                                      bundleNode.bundle = bundler;
+                                      bundleNode.bundle = bundle;
                                       bundleNode.size = size;
                                       bundleNode.loadCoroutine = null;
                                   }));
@@ -116,7 +116,7 @@ namespace CybeVan.Core
 
                 Instance.cacheMemorySize -= bundleNode.size;
             }
-            if (Instance.cacheMemorySize > memOryCovSize(Instance.maxCacheSize))
+            if (Instance.cacheMemorySize > memoryConvertSize(Instance.maxCacheSize))
             {
                     Instance.removeCaches();
             }
@@ -255,7 +255,7 @@ namespace CybeVan.Core
 
             var currentIndex = 0;
             var toIndex = 0;
-            var maxSize = memOryCovSize(maxCacheSize);
+            var maxSize = memoryConvertSize(maxCacheSize);
             while (cacheMemorySize > maxSize && currentIndex < removeQueue.Count)
             {
                 toIndex += (removeQueue.Count - toIndex)/2 + 1;
@@ -268,7 +268,7 @@ namespace CybeVan.Core
             }
         }
 
-        private static int memOryCovSize(int msize)
+        private static int memoryConvertSize(int msize)
         {
             return msize*1024*1024;
         }
