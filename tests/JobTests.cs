@@ -23,7 +23,7 @@ using Xunit;
 namespace CybeVan.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/scope.md, through the components as a scene joins them.
+    /// One test a job that the framework does, through the components as a scene joins them.
     /// </summary>
     public class JobTests
     {
