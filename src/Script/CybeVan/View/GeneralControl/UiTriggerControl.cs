@@ -101,8 +101,6 @@ namespace Assets.CybeVan.GeneralControl
         public override void Quit()
         {
             base.Quit();
-            if (runCoroutine != null)
-                mono.StopCoroutine(runCoroutine);
             if (isCloseOpenUi)
                 CloseAllUi();
         }
